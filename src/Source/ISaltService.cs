@@ -1,0 +1,7 @@
+namespace Atlassian.Api.Hash
+{
+    public interface ISaltService
+    {
+        string GetCurrentSalt();
+    }
+}
