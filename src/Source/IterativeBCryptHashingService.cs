@@ -110,10 +110,10 @@ namespace Atlassian.Hash.BCrypt
 
                 var combined = fixedalgorithm + "$" + instructionSalt;
                 logger.Debug("Encoding [{0}] with [{1}]", result, combined);
-                string temp;
+                string hashed;
                 try
                 {
-                    temp = BCryptHelper.HashPassword(result, combined);
+                    hashed = BCryptHelper.HashPassword(result, combined);
                 }
                 catch (Exception)
                 {
@@ -129,7 +129,7 @@ namespace Atlassian.Hash.BCrypt
 
                 logger.Debug("Encodings so far [{0}]", sb);
 
-                result = temp.Substring(combined.Length);
+                result = hashed.Substring(combined.Length);
 
                 logger.Debug("Got new result [{0}]", result);
             }
@@ -166,19 +166,19 @@ namespace Atlassian.Hash.BCrypt
                 return string.Empty;
             }
 
-            var strings = email.ToLower().Split('@');
-            if (strings.Length != 2)
+            var parts = email.ToLower().Split('@');
+            if (parts.Length != 2)
             {
                 logger.Warn("email is invalid [{0}]. returning empty string", email);
                 return string.Copy(string.Empty);
             }
 
-            var username = strings[0].Replace(".", string.Empty);
+            var username = parts[0].Replace(".", string.Empty);
             if (username.Contains("+"))
             {
                 username = username.Substring(0, username.IndexOf("+", StringComparison.InvariantCultureIgnoreCase));
             }
-            var domain = strings[1];
+            var domain = parts[1];
 
             return username + "@" + domain;
         }
